@@ -1,5 +1,4 @@
 using Elbevo.Game.Gameplay.Buddy;
-using Elbevo.Game.Gameplay.Vehicle;
 using Unity.Cinemachine;
 using UnityEngine;
 

@@ -1,6 +1,7 @@
 namespace Elbevo.Services.Installers
 {
     using Elbevo.Boot;
+    using Elbevo.Core.Networking;
     using Elbevo.Services.Implementations;
     using Elbevo.Services.Implementations.Local;
     using Elbevo.Services.Interfaces;
@@ -10,6 +11,11 @@ namespace Elbevo.Services.Installers
 
     public class RootInstaller : MonoBehaviour, IInstaller
     {
+        /// <summary>
+        /// Base address of the lobby service; the hub lies under hub/game.
+        /// </summary>
+        [SerializeField] private string servicesAddress = "http://203.0.113.10:443/";
+
         public void InstallBindings(ContainerBuilder builder)
         {
             builder.RegisterType(typeof(LocalPlatformApiClient), new System.Type[] { typeof(IPlatformApiClient) }, Lifetime.Singleton, Resolution.Eager);
@@ -17,12 +23,13 @@ namespace Elbevo.Services.Installers
             builder.RegisterType(typeof(ConnectionInfoProvider), new System.Type[] { typeof(IConnectionInfoProvider) }, Lifetime.Singleton, Resolution.Eager);
             builder.RegisterType(typeof(InputHandler), new System.Type[] { typeof(IInputHandler) }, Lifetime.Singleton, Resolution.Eager);
             builder.RegisterType(typeof(AudioManager), new System.Type[] { typeof(IAudioManager) }, Lifetime.Singleton, Resolution.Eager);
+            builder.RegisterType(typeof(NetworkManager), new System.Type[] { typeof(NetworkManager) }, Lifetime.Singleton, Resolution.Eager);
             builder.RegisterFactory<ILobbyClient>(c => 
             {
                 var platformService = c.Resolve<IPlatformApiClient>();
                 var apiClient = c.Resolve<IApiClient>();
 
-                var baseUrl = "http://203.0.113.10:443/hub/game";
+                var baseUrl = servicesAddress + "hub/game";
                 var lobbyClient = new LobbyClient(baseUrl, platformService, apiClient);
 
                 return lobbyClient;
@@ -30,7 +37,7 @@ namespace Elbevo.Services.Installers
             builder.RegisterFactory(c =>
             {
                 var platformService = c.Resolve<IPlatformApiClient>();
-                var baseUrl = "http://203.0.113.10:443/";
+                var baseUrl = servicesAddress;
 
                 return new ApiClient(baseUrl, platformService) as IApiClient;
             }, Lifetime.Singleton, Resolution.Eager);
