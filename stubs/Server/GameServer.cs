@@ -94,7 +94,9 @@ namespace Elbevo.Server
             }
         }
 
-        /// <summary>A new player takes the lowest free id; a fifth, or anyone once the match is set up, is refused.</summary>
+        /// <summary>
+        /// A new player takes the lowest free id; a fifth, or anyone once the match is set up, is refused.
+        /// </summary>
         private void OnConnectionRequest(ConnectionRequest request)
         {
             if (_players.Count >= MaxPlayers || _world != null)

@@ -79,6 +79,8 @@ namespace Elbevo.Core.ECS.Entities
         public bool _isCrushed;
         /// <summary>Box the buddy could pick up, 0 for none.</summary>
         public int _boxInRangeId;
+        /// <summary>Ticks until the buddy can fire again; a crushed buddy lies this long before it is removed.</summary>
+        public int _cooldownTicks;
         public BuddyAi _buddyAi;
 
         byte IEntity._id => _id;
@@ -87,7 +89,8 @@ namespace Elbevo.Core.ECS.Entities
         public bool IsDifferent(BuddyState other) =>
             _id != other._id || _baseId != other._baseId || StateCompare.Apart(_position, other._position) ||
             StateCompare.Apart(_yaw, other._yaw) || _health != other._health || _ammo != other._ammo ||
-            _weaponType != other._weaponType || _vehicleId != other._vehicleId || _isCrushed != other._isCrushed;
+            _weaponType != other._weaponType || _vehicleId != other._vehicleId || _isCrushed != other._isCrushed ||
+            _cooldownTicks != other._cooldownTicks;
     }
 
     public struct BoxState : IEntity

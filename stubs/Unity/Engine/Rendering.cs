@@ -137,6 +137,6 @@ namespace UnityEngine
         /// <summary>
         /// Logs the clip, where it plays and how loud.
         /// </summary>
-        public void PlayOneShot(AudioClip clip) => Debug.Log($"PlayOneShot {clip.name} at {transform.position} volume {volume:0.##}");
+        public void PlayOneShot(AudioClip clip) => Debug.Log($"PlayOneShot {clip.name} on {gameObject.name} at {transform.position} volume {volume:0.##}");
     }
 }
