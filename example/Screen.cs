@@ -27,7 +27,15 @@ namespace Elbevo.Example
             }
             else if (index - toolkit.Count < ugui.Count)
             {
-                ugui[index - toolkit.Count].onClick.Invoke();
+                // As Unity's event system does, a listener's exception is logged.
+                try
+                {
+                    ugui[index - toolkit.Count].onClick.Invoke();
+                }
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
+                }
             }
             else
             {
