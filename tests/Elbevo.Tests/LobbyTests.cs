@@ -77,7 +77,7 @@ namespace Elbevo.Tests
         [Fact]
         public void BootShowsLoadingThenPromptThenMainMenu()
         {
-            Harness.Boot("Boot", withServer: true);
+            Harness.Boot("Boot", withServer: true, frames: 1);
             Assert.Contains("ui: loadingScreen", Harness.Show());
             Harness.Until(() => Harness.Show().Contains("control: text inputText"), "the prompt");
             Assert.DoesNotContain("ui: loadingScreen", Harness.Show());

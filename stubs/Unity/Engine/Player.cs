@@ -88,7 +88,7 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// One frame: input, queued scene loads, posted work, Start, Update, coroutines, Invoke
+        /// One frame: input, queued scene loads, Start, Update, posted work, coroutines, Invoke
         /// timers, LateUpdate, OnGUI (labels cleared first), end-of-frame Destroy, then the
         /// frame's key presses are cleared.
         /// </summary>
@@ -98,7 +98,6 @@ namespace UnityEngine
             Time.Advance(deltaTime);
             Input.BeginFrame();
             SceneManager.LoadQueued();
-            s_context?.RunQueued();
             foreach (var behaviour in s_behaviours.ToArray())
             {
                 if (behaviour._running && !behaviour._started)
@@ -108,6 +107,7 @@ namespace UnityEngine
                 }
             }
             RunStep(Step.Update);
+            s_context?.RunQueued();
             RunRoutines();
             RunTimers();
             RunStep(Step.LateUpdate);
