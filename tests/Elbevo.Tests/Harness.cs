@@ -21,7 +21,7 @@ namespace Elbevo.Tests
         public const int GamePort = 9061;
         private static bool s_serverStarted;
 
-        public static void Boot(string scene, bool withServer = false, int frames = 2)
+        public static void Boot(string scene, bool withServer = false)
         {
             if (withServer)
             {
@@ -29,7 +29,7 @@ namespace Elbevo.Tests
             }
 
             Example.Program.Start(scene, Services);
-            Frames(frames);
+            Frames(2);
         }
 
         public static void Frames(int count)

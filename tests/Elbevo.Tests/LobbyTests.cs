@@ -77,8 +77,13 @@ namespace Elbevo.Tests
         [Fact]
         public void BootShowsLoadingThenPromptThenMainMenu()
         {
-            Harness.Boot("Boot", withServer: true, frames: 1);
+            // Without the services the loading screen stays.
+            Example.Program.Start("Boot", "http://127.0.0.1:5999/");
+            Harness.Frames(30);
             Assert.Contains("ui: loadingScreen", Harness.Show());
+            Assert.DoesNotContain("control: text inputText", Harness.Show());
+
+            Harness.Boot("Boot", withServer: true);
             Harness.Until(() => Harness.Show().Contains("control: text inputText"), "the prompt");
             Assert.DoesNotContain("ui: loadingScreen", Harness.Show());
             Assert.DoesNotContain("ui: mainMenu", Harness.Show());
