@@ -68,6 +68,30 @@ namespace Elbevo.Tests
             }
         }
 
+        private static Other HostingOther()
+        {
+            var other = new Other();
+            other.Host();
+            return other;
+        }
+
+        /// <summary>
+        /// From the main menu, opens the lobby list and waits for the other's lobby in it.
+        /// </summary>
+        private static void ListLobbyOf(Other other)
+        {
+            BootToMainMenu();
+            Harness.Do("click lobbyListButton");
+            Harness.Until(() => RowOf(other.Name) >= 0, "the lobby list");
+        }
+
+        private static void JoinLobbyOf(Other other)
+        {
+            ListLobbyOf(other);
+            Harness.Do("click Join " + RowOf(other.Name));
+            Harness.Until(() => Harness.Show().Contains("currentLobbyList[1]"), "the joined lobby");
+        }
+
         private static int RowOf(string name)
         {
             var rows = Harness.Show().Split('\n').Where(l => l.Contains("lobbiesList[")).ToList();
@@ -106,11 +130,7 @@ namespace Elbevo.Tests
         [Fact]
         public void LobbyListShowsOpenLobbiesAndCloses()
         {
-            var other = new Other();
-            other.Host();
-            BootToMainMenu();
-            Harness.Do("click lobbyListButton");
-            Harness.Until(() => RowOf(other.Name) >= 0, "the other's lobby");
+            ListLobbyOf(HostingOther());
             Assert.Contains("[Join]", Harness.Show());
             Harness.Do("click closeLobbiesButton");
             Assert.DoesNotContain("ui: lobbies", Harness.Show());
@@ -119,13 +139,8 @@ namespace Elbevo.Tests
         [Fact]
         public void JoiningShowsTheLobbyToBoth()
         {
-            var other = new Other();
-            other.Host();
-            BootToMainMenu();
-            Harness.Do("click lobbyListButton");
-            Harness.Until(() => RowOf(other.Name) >= 0, "the lobby list");
-            Harness.Do("click Join " + RowOf(other.Name));
-            Harness.Until(() => Harness.Show().Contains("currentLobbyList[1]"), "the joined lobby");
+            var other = HostingOther();
+            JoinLobbyOf(other);
             var show = Harness.Show();
             Assert.DoesNotContain("ui: startGameButton", show);
             Assert.DoesNotContain("ui: lobbies", show);
@@ -135,11 +150,8 @@ namespace Elbevo.Tests
         [Fact]
         public void JoiningALobbyThatIsGoneKeepsTheListOpen()
         {
-            var gone = new Other();
-            gone.Host();
-            BootToMainMenu();
-            Harness.Do("click lobbyListButton");
-            Harness.Until(() => RowOf(gone.Name) >= 0, "the lobby list");
+            var gone = HostingOther();
+            ListLobbyOf(gone);
             // The row stays from before the lobby went; joining it fails.
             gone.Run(gone.Client.LeaveLobby);
             Harness.Do("click Join " + RowOf(gone.Name));
@@ -152,13 +164,8 @@ namespace Elbevo.Tests
         [Fact]
         public void LeavingClosesThePanelAndTellsTheOthers()
         {
-            var other = new Other();
-            other.Host();
-            BootToMainMenu();
-            Harness.Do("click lobbyListButton");
-            Harness.Until(() => RowOf(other.Name) >= 0, "the lobby list");
-            Harness.Do("click Join " + RowOf(other.Name));
-            Harness.Until(() => Harness.Show().Contains("currentLobbyList[1]"), "the joined lobby");
+            var other = HostingOther();
+            JoinLobbyOf(other);
             Harness.Do("click leaveCurrentLobbyButton");
             Harness.Until(() => !Harness.Show().Contains("ui: currentLobby"), "the panel to close");
             Assert.Single(other.Next("left").Players);

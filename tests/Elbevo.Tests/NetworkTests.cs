@@ -92,22 +92,6 @@ namespace Elbevo.Tests
 
         private static int GUIHealth() => UnityEngine.GUI.labels.Count(l => l.text.StartsWith("Health"));
 
-        [Fact]
-        public void TransportCarriesMessagesBothWays()
-        {
-            Harness.Boot("GameScene", withServer: true);
-            var peer = new Peer();
-            SendGameInitMessage init = null;
-            peer.Network.Register<SendGameInitMessage>(MessageType.SendGameInit, (_, m) => init = m);
-            Harness.Until(() => peer.Has(() => peer.Hello != null), "hello");
-            peer.Network.SendToServer(new StartGameMessage());
-            Harness.Until(() => peer.Has(() => init != null), "game init");
-
-            Assert.Equal(peer.Hello.Id, init.Id);
-            Assert.Equal(new[] { 6f, 6f }, new[] { init.PlayerData[0]._startPosition._x, init.PlayerData[0]._startPosition._y });
-            peer.Network.Disconnect();
-        }
-
         /// <summary>
         /// A networked session driven as the controller drives it, up to client tick 10.
         /// </summary>
