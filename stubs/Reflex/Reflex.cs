@@ -26,7 +26,6 @@ namespace Reflex.Enums
 
     public enum Resolution
     {
-        Lazy,
         Eager
     }
 }
@@ -39,26 +38,27 @@ namespace Reflex.Core
     }
 
     /// <summary>
-    /// Collects registrations; the last registration of a contract wins.
+    /// Collects registrations; the last registration of a contract wins. Every registration is
+    /// resolved when the container is built (Resolution.Eager, the only resolution here).
     /// </summary>
     public class ContainerBuilder
     {
-        private readonly List<(Type[] contracts, Func<Container, object> factory, Resolution resolution)> _registrations = new();
+        private readonly List<(Type[] contracts, Func<Container, object> factory)> _registrations = new();
 
         public void RegisterType(Type concrete, Type[] contracts, Lifetime lifetime, Resolution resolution)
         {
-            _registrations.Add((contracts, c => c.Construct(concrete), resolution));
+            _registrations.Add((contracts, c => c.Construct(concrete)));
         }
 
         public void RegisterFactory<T>(Func<Container, T> factory, Lifetime lifetime, Resolution resolution)
         {
-            _registrations.Add((new[] { typeof(T) }, c => factory(c), resolution));
+            _registrations.Add((new[] { typeof(T) }, c => factory(c)));
         }
 
         public Container Build()
         {
             var container = new Container();
-            foreach (var (contracts, factory, _) in _registrations)
+            foreach (var (contracts, factory) in _registrations)
             {
                 var lazy = new Lazy<object>(() => factory(container));
                 foreach (var contract in contracts)
@@ -67,12 +67,9 @@ namespace Reflex.Core
                 }
             }
 
-            foreach (var (contracts, _, resolution) in _registrations)
+            foreach (var (contracts, _) in _registrations)
             {
-                if (resolution == Resolution.Eager)
-                {
-                    container.Resolve(contracts[0]);
-                }
+                container.Resolve(contracts[0]);
             }
 
             return container;

@@ -186,6 +186,7 @@ namespace Elbevo.Tests
 
             Harness.Do("click startGameButton");
             Harness.Until(() => Harness.Show().Contains("scenes: Boot, GameScene\n"), "the game scene");
+            Harness.Until(() => Harness.Show().Contains("control: button startButton"), "hello from the game server");
         }
     }
 }

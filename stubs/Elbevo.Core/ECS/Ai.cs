@@ -5,21 +5,17 @@ namespace Elbevo.Core.ECS.Ai
 {
     public enum BaseMoveStep
     {
-        Idle,
-        MoveToTarget
+        Idle
     }
 
     public enum BuildStep
     {
-        None,
-        FetchBox,
-        PlaceBox
+        None
     }
 
     public enum CombatState
     {
-        None,
-        Attack
+        None
     }
 
     /// <summary>What a buddy's AI remembers between ticks.</summary>

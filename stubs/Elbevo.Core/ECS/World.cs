@@ -194,11 +194,7 @@ namespace Elbevo.Core.ECS.Entities
         public bool GetBaseById(byte id, out BaseState state) => Find(_bases, _baseCount, id, out state);
         public bool GetBuddyById(byte id, out BuddyState state) => Find(_buddies, _buddyCount, id, out state);
         public bool GetBoxById(byte id, out BoxState state) => Find(_boxes, _boxCount, id, out state);
-        public bool GetItemById(byte id, out ItemState state) => Find(_items, _itemCount, id, out state);
         public bool GetVehicleById(byte id, out VehicleState state) => Find(_vehicles, _vehicleCount, id, out state);
-
-        public bool GetProjectileById(byte id, out ProjectileState state) =>
-            Find(_projectiles, _projectileCount, id, out state);
 
         /// <summary>Ground height at (x, z), bilinear between grid points; clamped to the map.</summary>
         public float GetMapHeight(float x, float z)

@@ -33,8 +33,7 @@ namespace UnityEngine
 
     public enum Space
     {
-        World,
-        Self
+        World
     }
 }
 
@@ -46,8 +45,5 @@ namespace UnityEngine.Serialization
     [AttributeUsage(AttributeTargets.Field)]
     public sealed class FormerlySerializedAsAttribute : Attribute
     {
-        public FormerlySerializedAsAttribute(string oldName)
-        {
-        }
     }
 }

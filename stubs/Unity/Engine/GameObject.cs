@@ -19,7 +19,7 @@ namespace UnityEngine
         /// <summary>
         /// The new object belongs to the scene being built, otherwise to the active scene.
         /// </summary>
-        public GameObject(string name = "New Game Object")
+        public GameObject(string name)
         {
             this.name = name;
             _scene = Player.CurrentScene;

@@ -65,9 +65,7 @@ namespace UnityEngine
 
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
         public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
-        public static Vector3 operator -(Vector3 a) => new Vector3(-a.x, -a.y, -a.z);
         public static Vector3 operator *(Vector3 a, float d) => new Vector3(a.x * d, a.y * d, a.z * d);
-        public static Vector3 operator *(float d, Vector3 a) => a * d;
         public static Vector3 operator /(Vector3 a, float d) => new Vector3(a.x / d, a.y / d, a.z / d);
 
         /// <summary>
@@ -203,12 +201,12 @@ namespace UnityEngine
         public float b;
         public float a;
 
-        public Color(float r, float g, float b, float a = 1f)
+        public Color(float r, float g, float b)
         {
             this.r = r;
             this.g = g;
             this.b = b;
-            this.a = a;
+            a = 1f;
         }
 
         public static Color red => new Color(1, 0, 0);
@@ -220,20 +218,14 @@ namespace UnityEngine
         public override string ToString() => $"RGBA({r:F3}, {g:F3}, {b:F3}, {a:F3})";
     }
 
+    /// <summary>
+    /// Nothing is laid out or drawn, so a rect keeps nothing.
+    /// </summary>
     public struct Rect
     {
         public Rect(float x, float y, float width, float height)
         {
-            this.x = x;
-            this.y = y;
-            this.width = width;
-            this.height = height;
         }
-
-        public float x { get; }
-        public float y { get; }
-        public float width { get; }
-        public float height { get; }
     }
 
     public struct Ray
@@ -287,11 +279,6 @@ namespace UnityEngine
         /// A float in [min, max]; both ends can come out.
         /// </summary>
         public static float Range(float min, float max) => min + (float)s_random.NextDouble() * (max - min);
-
-        /// <summary>
-        /// An int in [min, max); max itself never comes out.
-        /// </summary>
-        public static int Range(int min, int max) => max <= min ? min : s_random.Next(min, max);
 
         public static Vector3 onUnitSphere
         {

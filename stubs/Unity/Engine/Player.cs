@@ -361,7 +361,7 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Post queues work for the next frame (exceptions logged); Send runs it inline.
+        /// Post queues work for the next frame (exceptions logged).
         /// </summary>
         private sealed class MainThreadContext : SynchronizationContext
         {
@@ -376,7 +376,6 @@ namespace UnityEngine
                 }
             }
 
-            public override void Send(SendOrPostCallback d, object state) => d(state);
             public override SynchronizationContext CreateCopy() => this;
 
             public void RunQueued()

@@ -36,7 +36,6 @@ namespace UnityEngine
     {
         private Vector3[] _vertices = Array.Empty<Vector3>();
         private int[] _triangles = Array.Empty<int>();
-        private Vector2[] _uv = Array.Empty<Vector2>();
 
         /// <summary>
         /// Reading gives a copy; changes count once assigned back.
@@ -53,11 +52,7 @@ namespace UnityEngine
             set => _triangles = (int[])value.Clone();
         }
 
-        public Vector2[] uv
-        {
-            get => (Vector2[])_uv.Clone();
-            set => _uv = (Vector2[])value.Clone();
-        }
+        public Vector2[] uv { get; set; }
 
         /// <summary>
         /// Nothing reads normals without a renderer, so there is nothing to compute.
@@ -118,7 +113,6 @@ namespace UnityEngine
 
         public void SetFloat(int id, float value) => _values[id] = value;
         public void SetTrigger(string name) => _values[StringToHash(name)] = 1;
-        public float GetFloat(int id) => _values.GetValueOrDefault(id);
         public bool GetBool(string name) => _values.GetValueOrDefault(StringToHash(name)) != 0;
     }
 

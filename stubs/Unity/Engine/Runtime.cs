@@ -87,7 +87,7 @@ namespace UnityEngine
         /// Raised at the start of the frame for each pressed key: the device button press the
         /// Input System stand-in listens to.
         /// </summary>
-        internal static event Action<KeyCode> DevicePressed;
+        internal static event Action DevicePressed;
 
         public static bool GetKeyDown(KeyCode key) => s_down.Contains(key);
         public static bool GetMouseButtonDown(int button) => button == 0 && s_down.Contains(KeyCode.Mouse0);
@@ -113,7 +113,7 @@ namespace UnityEngine
             {
                 try
                 {
-                    DevicePressed?.Invoke(key);
+                    DevicePressed?.Invoke();
                 }
                 catch (Exception e)
                 {

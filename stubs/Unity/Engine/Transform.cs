@@ -61,20 +61,10 @@ namespace UnityEngine
         public Vector3 InverseTransformDirection(Vector3 direction) => Quaternion.Inverse(rotation) * direction;
 
         /// <summary>
-        /// Rotates by Euler angles about the local axes (Space.Self) or the world axes.
+        /// Rotates by Euler angles about the world axes (Space.World, the only space here).
         /// </summary>
-        public void Rotate(Vector3 eulers, Space relativeTo)
-        {
-            var turn = Quaternion.Euler(eulers.x, eulers.y, eulers.z);
-            if (relativeTo == Space.Self)
-            {
-                _localRotation *= turn;
-            }
-            else
-            {
-                rotation = turn * rotation;
-            }
-        }
+        public void Rotate(Vector3 eulers, Space relativeTo) =>
+            rotation = Quaternion.Euler(eulers.x, eulers.y, eulers.z) * rotation;
 
         /// <summary>
         /// Rotates by angle degrees about an axis in local space.

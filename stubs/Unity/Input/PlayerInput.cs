@@ -59,7 +59,7 @@ namespace UnityEngine.InputSystem
             }
         }
 
-        private void OnDeviceButton(KeyCode key)
+        private void OnDeviceButton()
         {
             if (!_joiningEnabled || PlayerInput.all.Count > 0)
             {

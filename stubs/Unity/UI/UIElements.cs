@@ -14,13 +14,11 @@ namespace UnityEngine.UIElements
 
     public enum FlexDirection
     {
-        Column,
         Row
     }
 
     public enum Justify
     {
-        FlexStart,
         SpaceBetween
     }
 
