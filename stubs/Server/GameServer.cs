@@ -9,13 +9,13 @@ using System.Threading;
 using Elbevo.Core;
 using Elbevo.Core.ECS;
 using Elbevo.Core.ECS.Entities;
-using Elbevo.Core.ECS.Events.DespawnEvents;
 using Elbevo.Core.ECS.Events.SpawnEvents;
 using Elbevo.Core.ECS.Types;
 using Elbevo.Core.Networking;
 using Elbevo.Core.Networking.Types.Game;
 using Elbevo.Core.Networking.Types.Lobby;
 using Elbevo.Core.Networking.Types.Types;
+using Elbevo.Networking;
 using Elbevo.Networking.Sessions;
 using LiteNetLib;
 using LiteNetLib.Utils;
@@ -43,6 +43,7 @@ namespace Elbevo.Server
         private readonly List<Player> _players = new();
         private readonly Stopwatch _clock = new();
         private readonly NetDataWriter _writer = new();
+        private static readonly LocalIdProvider s_idProvider = new();
 
         /// <summary>Null until StartGame; set while a match is being set up or runs.</summary>
         private World _world;
@@ -259,65 +260,26 @@ namespace Elbevo.Server
         }
 
         /// <summary>
-        /// As the local id provider, except that a projectile carries the PredictionId its owner's
-        /// client predicts: the owner's 1st, 2nd, ... shot of the tick.
+        /// A projectile gets the PredictionId its owner's client predicts (the owner's 1st, 2nd, ...
+        /// shot of the tick); every other spawn and despawn goes through the client's own
+        /// LocalIdProvider.
         /// </summary>
         private static void ProcessSpawnsAndDespawns(World world)
         {
             var shots = new Dictionary<byte, byte>();
-            foreach (var spawn in world._spawnEvents)
-                switch (spawn)
-                {
-                    case ItemSpawnEvent item:
-                        world.SpawnItem(world.GetFreeId(), item.Position, item.Type);
-                        break;
-                    case VehicleSpawnEvent vehicle:
-                        world.SpawnVehicle(world.GetFreeId(), vehicle.Position, vehicle.Type);
-                        break;
-                    case BuddySpawnEvent buddy:
-                        world.SpawnBuddy(world.GetFreeId(), buddy.PlayerId, buddy.Position, buddy.IsSuperBuddy);
-                        break;
-                    case ProjectileSpawnEvent projectile:
-                        shots[projectile.OwnerId] = (byte)(shots.GetValueOrDefault(projectile.OwnerId) + 1);
-                        world.SpawnProjectile(world.GetFreeId(), projectile.Position, projectile.LinearVelocity,
-                            projectile.Type, new PredictionId
-                            {
-                                _predictionId = shots[projectile.OwnerId], _tick = world._tick,
-                                _ownerId = projectile.OwnerId
-                            });
-                        break;
-                    case BoxSpawnEvent box:
-                        world.SpawnBox(world.GetFreeId(), box.Position);
-                        break;
-                }
-
-            world._spawnEvents.Clear();
-
-            foreach (var despawn in world._despawnEvents)
+            foreach (var projectile in world._spawnEvents.OfType<ProjectileSpawnEvent>())
             {
-                switch (despawn)
-                {
-                    case ItemDespawnEvent:
-                        world.DespawnItem(despawn.EntityId);
-                        break;
-                    case VehicleDespawnEvent:
-                        world.DespawnVehicle(despawn.EntityId);
-                        break;
-                    case BuddyDespawnEvent:
-                        world.DespawnBuddy(despawn.EntityId);
-                        break;
-                    case ProjectileDespawnEvent:
-                        world.DespawnProjectile(despawn.EntityId);
-                        break;
-                    case BoxDespawnEvent:
-                        world.DespawnBox(despawn.EntityId);
-                        break;
-                }
-
-                world.ReturnFreeId(despawn.EntityId);
+                shots[projectile.OwnerId] = (byte)(shots.GetValueOrDefault(projectile.OwnerId) + 1);
+                world.SpawnProjectile(world.GetFreeId(), projectile.Position, projectile.LinearVelocity,
+                    projectile.Type, new PredictionId
+                    {
+                        _predictionId = shots[projectile.OwnerId], _tick = world._tick,
+                        _ownerId = projectile.OwnerId
+                    });
             }
 
-            world._despawnEvents.Clear();
+            world._spawnEvents.RemoveAll(spawn => spawn is ProjectileSpawnEvent);
+            s_idProvider.ProcessSpawnsAndDespawns(world);
         }
 
         private void Send(NetPeer peer, IMessage message)
