@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using System.Linq;
 using Elbevo.DALVAREX.common.Scripts;
 using Elbevo.Game;
@@ -16,10 +14,7 @@ namespace Elbevo.Tests
         {
             var container = Example.Program.Start("Boot", Harness.Services);
             Harness.Frames(2);
-            var output = Console.Out;
-            var log = new StringWriter();
-            Console.SetOut(log);
-            try
+            var log = Harness.Logged(() =>
             {
                 var audio = container.Resolve<IAudioManager>();
                 var clip = new AudioClip { name = "Boom" };
@@ -29,16 +24,12 @@ namespace Elbevo.Tests
                 }
 
                 audio.PlaySFX(null, Vector3.zero);
-            }
-            finally
-            {
-                Console.SetOut(output);
-            }
+            });
 
-            var sources = log.ToString().Split('\n').Where(l => l.StartsWith("PlayOneShot Boom on "))
+            var sources = log.Split('\n').Where(l => l.StartsWith("PlayOneShot Boom on "))
                 .Select(l => l.Split(' ')[3]).ToArray();
             Assert.Equal(new[] { "SfxSource0", "SfxSource1", "SfxSource2", "SfxSource3", "SfxSource0" }, sources);
-            Assert.Contains("PlayOneShot Boom on SfxSource1 at (1.00, 0.00, 0.00) volume 0.5", log.ToString());
+            Assert.Contains("PlayOneShot Boom on SfxSource1 at (1.00, 0.00, 0.00) volume 0.5", log);
         }
 
         private static string ActiveChild(string parent) =>

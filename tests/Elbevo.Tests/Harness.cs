@@ -66,21 +66,26 @@ namespace Elbevo.Tests
         /// <summary>
         /// What `show` prints now.
         /// </summary>
-        public static string Show()
+        public static string Show() => Logged(Example.Screen.Show);
+
+        /// <summary>
+        /// What the action writes to standard output, where the log goes.
+        /// </summary>
+        public static string Logged(Action action)
         {
             var output = Console.Out;
-            var text = new StringWriter();
-            Console.SetOut(text);
+            var log = new StringWriter();
+            Console.SetOut(log);
             try
             {
-                Example.Screen.Show();
+                action();
             }
             finally
             {
                 Console.SetOut(output);
             }
 
-            return text.ToString();
+            return log.ToString();
         }
 
         /// <summary>

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using Elbevo.Core.ECS.Entities;
@@ -47,30 +46,13 @@ namespace Elbevo.Tests
             }
         }
 
-        private static string Logged(Action action)
-        {
-            var output = Console.Out;
-            var log = new StringWriter();
-            Console.SetOut(log);
-            try
-            {
-                action();
-            }
-            finally
-            {
-                Console.SetOut(output);
-            }
-
-            return log.ToString();
-        }
-
         [Fact]
         public void DirectConnectPlaysANetworkedMatch()
         {
             Harness.Boot("GameScene", withServer: true);
             Harness.Do("press space");
             Harness.Do("type ipPort abc");
-            Assert.Contains("Exception: System.IndexOutOfRangeException", Logged(() => Harness.Do("click connectButton")));
+            Assert.Contains("Exception: System.IndexOutOfRangeException", Harness.Logged(() => Harness.Do("click connectButton")));
             Assert.Contains("control: field ipPort", Harness.Show());
 
             Harness.Do("type ipPort 127.0.0.1:" + Harness.GamePort);
@@ -144,13 +126,13 @@ namespace Elbevo.Tests
             Call(session, "HandleBroadcastGameState", Snapshot(states[6], s => s.Buddies[3]._position.X = 20));
             Call(session, "HandleBroadcastGameState", Snapshot(states[9].Clone(10), s => s.Buddies[0]._position.X += 5));
 
-            var log = Logged(() => session.PreTick(10));
+            var log = Harness.Logged(() => session.PreTick(10));
             Assert.DoesNotContain("Resimming", log);
             Assert.Equal(predicted, states[9]._buddies[0]._position);
             // Another player's data is written into every stored tick from the snapshot on.
             Assert.Equal(new[] { other, 20, 20, 20, 20 }, Enumerable.Range(5, 5).Select(t => states[t]._buddies[3]._position.X));
 
-            log = Logged(() => session.PreTick(11));
+            log = Harness.Logged(() => session.PreTick(11));
             Assert.Contains("Resimming", log);
             Assert.Equal(predicted.X + 5, states[10]._buddies[0]._position.X, 3);
         }
