@@ -2,6 +2,7 @@ using System.Linq;
 using Elbevo.DALVAREX.common.Scripts;
 using Elbevo.Game;
 using Elbevo.Services.Interfaces;
+using Elbevo.WelriRia.packs.WebDemoAssets.scripts;
 using UnityEngine;
 using Xunit;
 
@@ -43,6 +44,8 @@ namespace Elbevo.Tests
             Harness.Frames(60);
             Assert.Equal(Vector3.zero, camera.localPosition);
             Assert.NotNull(Harness.Find("Shot"));
+            // The switches' overlapping shakes alone, which ECCameraShake would otherwise undo.
+            camera.GetComponent<ECCameraShake>().enabled = false;
 
             foreach (var key in new[] { "E", "E", "E", "Q" })
             {

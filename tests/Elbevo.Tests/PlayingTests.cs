@@ -170,6 +170,14 @@ namespace Elbevo.Tests
             _world.GetBaseById(2, out var enemyBase);
             Assert.DoesNotContain(enemy._id, enemyBase._buddyIds);
 
+            // Moved straight into another tank, the rider leaves the first one's attach point.
+            var otherTankId = _world.GetFreeId();
+            _world.SpawnVehicle(otherTankId, _world._vehicles[0]._position + new Vec3(0, 0, 5), VehicleType.Tank);
+            Step(new Intent());
+            _world._buddies[Enumerable.Range(0, _world._buddyCount).First(i => _world._buddies[i]._id == buddy._id)]._vehicleId = otherTankId;
+            Step(new Intent());
+            Assert.Same(ObjectPool.Instance.VehiclePool.GetById(otherTankId).VisualObject.BuddyAttachPoint.transform, rider.transform.parent);
+
             Step(new Intent { _action = true }, 2);
             Assert.Equal(0, Active()._vehicleId);
             Assert.Null(rider.transform.parent);

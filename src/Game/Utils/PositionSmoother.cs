@@ -21,8 +21,8 @@ namespace Elbevo.Game.Utils
         public bool IsSmoothingPosition { get; private set; }
 
         /// <summary>
-        /// Turning smoothing off snaps the child onto the parent and resyncs the last parent
-        /// position so re-enabling does not see a stale jump.
+        /// Turning smoothing off snaps the child onto the parent. Either way the last parent
+        /// position is resynced so re-enabling does not see a stale jump.
         /// </summary>
         public void SetSmoothPosition(bool value)
         {
@@ -32,9 +32,9 @@ namespace Elbevo.Game.Utils
             {
                 _visualPositionOffset = Vector3.zero;
                 transform.localPosition = Vector3.zero;
-                
-                _lastParentPosition = _parentTransform.position;
             }
+
+            _lastParentPosition = _parentTransform.position;
         }
         
         private void Awake()

@@ -342,7 +342,7 @@ namespace Elbevo.Networking.Sessions
                 if (world1._vehicles[i].IsDifferent(world2._vehicles[i]))
                     return true;
             }
-            for (int i = 0; i < world1._projectileCount; i++)
+            for (int i = 0; i < world2._projectileCount; i++)
             {
                 if (world1._projectiles[i].IsDifferent(world2._projectiles[i]))
                 {

@@ -14,7 +14,7 @@ namespace Elbevo.Services.Installers
         /// <summary>
         /// Base address of the lobby service; the hub lies under hub/game.
         /// </summary>
-        [SerializeField] private string servicesAddress = "http://203.0.113.10:443/";
+        [SerializeField] private string servicesAddress = "https://203.0.113.10:443/";
 
         public void InstallBindings(ContainerBuilder builder)
         {

@@ -164,11 +164,12 @@ namespace Elbevo.UI.Screens
                 // with 3 players shows "ABCDEFGHIJ (3/4)".
                 var hostName = lobbyDto.HostName.Length > 10 ? lobbyDto.HostName.Substring(0, 10) : lobbyDto.HostName;
                 hostLabel.text = hostName + $" ({lobbyDto.NumPlayers}/4)";
-                joinButton.clicked += () =>
+                // A new Clickable drops the handler of a recycled row's earlier binding.
+                joinButton.clickable = new Clickable(() =>
                 {
                     // Sends the id captured when this row was bound.
                     onJoinClicked?.Invoke(lobbyId);
-                };
+                });
 
                 // Focuses the first row's Join button so controller navigation starts inside the
                 // list.

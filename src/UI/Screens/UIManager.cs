@@ -22,6 +22,16 @@ namespace Elbevo.UI.Screens
         [Inject] private IInputHandler _inputHandler;
         [Inject] private IConnectionInfoProvider _currentGameServer;
 
+        /// <summary>
+        /// The lobby event handlers, kept so OnDestroy can remove them from the lobby client, which
+        /// outlives this scene.
+        /// </summary>
+        private Action<LobbyStateDto> _onPlayerJoined;
+        private Action<LobbyStateDto> _onPlayerLeft;
+        private Action<LobbyStateDto> _onLobbyCreated;
+        private Action _onHostStarted;
+        private Action<GameServerInfo> _onGameAllocated;
+
         private void Awake()
         {
             screenManager.onHostClicked.AddListener(OnHostClicked);
@@ -106,12 +116,24 @@ namespace Elbevo.UI.Screens
             // Unsubscribes from the injected services so they do not call back into a destroyed
             // object.
             _lobbyClient.OnConnectedToServices -= OnConnectedToServices;
+            _lobbyClient.OnPlayerJoined -= _onPlayerJoined;
+            _lobbyClient.OnPlayerLeft -= _onPlayerLeft;
+            _lobbyClient.OnLobbyCreated -= _onLobbyCreated;
+            _lobbyClient.OnHostStarted -= _onHostStarted;
+            _lobbyClient.OnGameAllocated -= _onGameAllocated;
         }
 
         private async void OnHostClicked()
         {
-            await _lobbyClient.CreateLobby();
-            screenManager.ShowCurrentLobby(CurrentLobbyConfig.Host);
+            try
+            {
+                await _lobbyClient.CreateLobby();
+                screenManager.ShowCurrentLobby(CurrentLobbyConfig.Host);
+            }
+            catch (Exception e)
+            {
+                Debug.Log(e);
+            }
         }
 
         private async void OnShowOpenGamesClicked()
@@ -120,8 +142,15 @@ namespace Elbevo.UI.Screens
             // Clears the previous entries so old lobbies are not shown while the request is
             // pending.
             screenManager.SetLobbyList(null);
-            var result = await _lobbyClient.GetLobbyList();
-            screenManager.SetLobbyList(result);
+            try
+            {
+                var result = await _lobbyClient.GetLobbyList();
+                screenManager.SetLobbyList(result);
+            }
+            catch (Exception e)
+            {
+                Debug.Log(e);
+            }
         }
 
         private void OnCloseLobbiesClicked()
@@ -149,32 +178,35 @@ namespace Elbevo.UI.Screens
         {
             // Lobby callbacks can arrive off the Unity main thread, so UI updates are queued
             // through the dispatcher.
-            _lobbyClient.OnPlayerJoined += (lobbyState) =>
+            _lobbyClient.OnPlayerJoined += _onPlayerJoined = (lobbyState) =>
             {
                 UnityMainThreadDispatcher.Instance.Enqueue(()=>
                 {
                     screenManager.UpdateCurrentLobby(lobbyState);
                 });
             };
-            _lobbyClient.OnPlayerLeft += (lobbyState) =>
+            _lobbyClient.OnPlayerLeft += _onPlayerLeft = (lobbyState) =>
             {
                 UnityMainThreadDispatcher.Instance.Enqueue(()=>
                 {
                     screenManager.UpdateCurrentLobby(lobbyState);
                 });
             };
-            _lobbyClient.OnLobbyCreated += (lobbyState) => 
+            _lobbyClient.OnLobbyCreated += _onLobbyCreated = (lobbyState) => 
             {
                 UnityMainThreadDispatcher.Instance.Enqueue(() =>
                 {
                     screenManager.UpdateCurrentLobby(lobbyState);
                 });
             };
-            _lobbyClient.OnHostStarted += () =>
+            _lobbyClient.OnHostStarted += _onHostStarted = () =>
             {
-                screenManager.ShowCurrentLobby(CurrentLobbyConfig.HostStarted);
+                UnityMainThreadDispatcher.Instance.Enqueue(() =>
+                {
+                    screenManager.ShowCurrentLobby(CurrentLobbyConfig.HostStarted);
+                });
             };
-            _lobbyClient.OnGameAllocated += (serverInfo) =>
+            _lobbyClient.OnGameAllocated += _onGameAllocated = (serverInfo) =>
             {
                 // The server info is stored before the scene change so the game scene can read it.
                 _currentGameServer.SetGameServerInfo(serverInfo);

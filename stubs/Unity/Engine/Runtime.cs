@@ -11,6 +11,7 @@ namespace UnityEngine
     {
         public static float deltaTime { get; private set; }
         public static float time { get; private set; }
+        public static int frameCount { get; private set; }
 
         /// <summary>
         /// Seconds since the last scene load finished.
@@ -20,6 +21,7 @@ namespace UnityEngine
         internal static void Advance(float delta)
         {
             deltaTime = delta;
+            frameCount++;
             time += delta;
             timeSinceLevelLoad += delta;
         }

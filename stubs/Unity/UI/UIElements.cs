@@ -111,9 +111,30 @@ namespace UnityEngine.UIElements
     {
     }
 
+    /// <summary>
+    /// A button's click handlers; a button given a new one drops the handlers of the old.
+    /// </summary>
+    public class Clickable
+    {
+        public Clickable(Action handler)
+        {
+            clicked += handler;
+        }
+
+        public event Action clicked;
+
+        internal Delegate[] Listeners => clicked?.GetInvocationList() ?? Array.Empty<Delegate>();
+    }
+
     public class Button : TextElement
     {
-        public event Action clicked;
+        public Clickable clickable { get; set; } = new Clickable(null);
+
+        public event Action clicked
+        {
+            add => clickable.clicked += value;
+            remove => clickable.clicked -= value;
+        }
 
         /// <summary>
         /// Stand-in only: a click, as a pointer or submit would give. Each listener's exception is
@@ -121,7 +142,7 @@ namespace UnityEngine.UIElements
         /// </summary>
         public void SimulateClick()
         {
-            foreach (var listener in clicked?.GetInvocationList() ?? Array.Empty<Delegate>())
+            foreach (var listener in clickable.Listeners)
             {
                 try
                 {

@@ -105,6 +105,7 @@ namespace Elbevo.Game.Gameplay.Buddy
             _baseStep = buddyState._buddyAi._baseStep;
             _buildStep = buddyState._buddyAi._buildStep;
             _boxInRangeId = buddyState._boxInRangeId;
+            _targetBoxId = buddyState._buddyAi._targetBoxId;
             _look = buddyState._buddyAi._look;
             _placementSpot = buddyState._buddyAi._placementSpot;
             _targetNode = buddyState._buddyAi._targetNode;
@@ -124,11 +125,12 @@ namespace Elbevo.Game.Gameplay.Buddy
             }
             else
             {
-                // Attaching happens once at the vehicle's attach point. While riding, server
-                // position and yaw are not applied and walking animation is stopped.
-                if (!transform.parent)
+                // Attaching happens once at the vehicle's attach point, also when the buddy is still
+                // under another one's. While riding, server position and yaw are not applied and
+                // walking animation is stopped.
+                var vehicle = ObjectPool.Instance.VehiclePool.GetById(buddyState._vehicleId);
+                if (transform.parent != vehicle.VisualObject.BuddyAttachPoint.transform)
                 {
-                    var vehicle = ObjectPool.Instance.VehiclePool.GetById(buddyState._vehicleId);
                     transform.SetParent(vehicle.VisualObject.BuddyAttachPoint.transform);
                     transform.localPosition = Vector3.zero;
                     transform.localRotation = Quaternion.identity;

@@ -13,6 +13,12 @@ public class ECCameraShake : MonoBehaviour {
 	public float decreaseFactor = 1;
 	
 	Vector3 originalPos;
+
+	/// <summary>
+	/// The frame in which the shared values last fell, so they fall once a frame however many
+	/// instances run.
+	/// </summary>
+	static int s_decreasedFrame = -1;
 	
 	void Awake()
 	{
@@ -30,17 +36,20 @@ public class ECCameraShake : MonoBehaviour {
 	
 	void Update()
 	{
+		// Only the first instance to update in a frame lowers the shared values.
+		float decrease = s_decreasedFrame != Time.frameCount ? Time.deltaTime * decreaseFactor : 0f;
+		s_decreasedFrame = Time.frameCount;
 		if (shakeDuration > 0)
 		{
 			camTransform.localPosition = originalPos + Random.insideUnitSphere * shakeAmount;
 			
-			shakeDuration -= Time.deltaTime * decreaseFactor;
+			shakeDuration -= decrease;
 		}
 		// Amount decays by decreaseFactor per second. At zero both values reset and the camera
 		// returns to rest, so 0.1 with factor 1 ends after about 0.1 s.
 		if(shakeAmount > 0)
 		{
-			shakeAmount -= Time.deltaTime * decreaseFactor;
+			shakeAmount -= decrease;
 		}
 		else
 		{
