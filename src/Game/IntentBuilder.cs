@@ -16,7 +16,7 @@ namespace Elbevo.Game
     public class IntentBuilder
     {
         private PlayerInput _input;
-        private int _localePlayerId;
+        private int _localPlayerId;
         
         private bool _switchBuddyPerformed;
         private bool _carryPerformed;
@@ -28,10 +28,10 @@ namespace Elbevo.Game
         /// Subscribes to button events; call UnregisterEvents before discarding so the handlers do
         /// not keep firing into this instance.
         /// </summary>
-        public void Init(PlayerInput input, int localePlayerId)
+        public void Init(PlayerInput input, int localPlayerId)
         {
             _input = input;
-            _localePlayerId = localePlayerId;
+            _localPlayerId = localPlayerId;
             _input.actions.FindActionMap("Player")?.Enable();
             _input.actions["Destroy"].performed += DestroyPerformed;
             _input.actions["Carry"].performed += CarryPerformed;
@@ -63,7 +63,7 @@ namespace Elbevo.Game
         public Intent CollectInput(World world, Camera cam)
         {
             var rawMove = _input.actions["Move"].ReadValue<UnityEngine.Vector2>();
-            world.GetBaseById((byte) _localePlayerId, out var baseState);
+            world.GetBaseById((byte) _localPlayerId, out var baseState);
 
             Vector2 look = Vector2.Zero;
             bool isOnVehicle = false;

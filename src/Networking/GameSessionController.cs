@@ -51,7 +51,7 @@ namespace Elbevo.Networking
         /// Zero means no session has initialized a world yet; LateUpdate skips HUD updates until it
         /// is set.
         /// </summary>
-        private int _localePlayerId;
+        private int _localPlayerId;
 
         private bool _started;
 
@@ -110,12 +110,12 @@ namespace Elbevo.Networking
 
         private void LateUpdate()
         {
-            if (_localePlayerId == 0 || !_started) return;
+            if (_localPlayerId == 0 || !_started) return;
 
             // Reads the most recently written tick; adding 1024 before the modulo keeps the index
             // non-negative at tick 0 (0 + 1023 -> slot 1023).
             var state = _stateData[(_tickDriver.CurrentTick + 1024 - 1) % 1024];
-            state.GetBaseById((byte)_localePlayerId, out var baseState);
+            state.GetBaseById((byte)_localPlayerId, out var baseState);
             hud.BaseState = baseState;
             // Empty squad slots (id 0) become default entries, so the HUD array keeps the same
             // length and order as _buddyIds.
@@ -212,7 +212,7 @@ namespace Elbevo.Networking
         /// </summary>
         private void Init(World world, int playerId)
         {
-            _localePlayerId = playerId;
+            _localPlayerId = playerId;
 
             for (var t = 0; t < _stateData.Length; t++)
             {
@@ -224,7 +224,7 @@ namespace Elbevo.Networking
 
             worldRenderer.Init(world);
             worldRenderer.ApplyWorld(world);
-            _intentBuilder.Init(_inputHandler.PlayerInput, _localePlayerId);
+            _intentBuilder.Init(_inputHandler.PlayerInput, _localPlayerId);
         }
 
         /// <summary>
@@ -246,7 +246,7 @@ namespace Elbevo.Networking
             _inputData[tick % 1024] = intent;
             _stateData[tick % 1024] = currentState;
             worldRenderer.ApplyWorld(currentState);
-            worldRenderer.ExecuteOwnEvents(currentState, _localePlayerId);
+            worldRenderer.ExecuteOwnEvents(currentState, _localPlayerId);
         }
 
         public void PostTick(int tick, float deltaTime)

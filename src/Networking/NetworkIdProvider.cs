@@ -13,12 +13,12 @@ namespace Elbevo.Networking
     /// </summary>
     public class NetworkIdProvider : IIdProvider
     {
-        private readonly int _localePlayerId;
+        private readonly int _localPlayerId;
         private byte _predictionId;
 
-        public NetworkIdProvider(int localePlayerId)
+        public NetworkIdProvider(int localPlayerId)
         {
-            _localePlayerId = localePlayerId;
+            _localPlayerId = localPlayerId;
         }
 
         public void ProcessSpawnsAndDespawns(World world)
@@ -42,7 +42,7 @@ namespace Elbevo.Networking
                         {
                             _predictionId = ++_predictionId,
                             _tick = world._tick,
-                            _ownerId = (byte)_localePlayerId
+                            _ownerId = (byte)_localPlayerId
                         };
                         world.SpawnProjectile(0, projectile.Position, projectile.LinearVelocity,
                             projectile.Type, predictionId);
