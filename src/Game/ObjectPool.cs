@@ -55,8 +55,8 @@ namespace Elbevo.Game
             // One base per player.
             for (int i = 0; i < maxPlayers; i++)
             {
-                var basePrefab = Instantiate(baseManager);
-                BasePool.Register(basePrefab);
+                var playerBase = Instantiate(baseManager);
+                BasePool.Register(playerBase);
             }
             
             for (int i = 0; i < numBuddies; i++)
@@ -67,8 +67,8 @@ namespace Elbevo.Game
 
             for (int i = 0; i < numBoxes; i++)
             {
-                var boxprefab = Instantiate(boxScript);
-                BoxPool.Register(boxprefab);
+                var box = Instantiate(boxScript);
+                BoxPool.Register(box);
             }
             
             for (int i = 0; i < numItems; i++)
@@ -138,19 +138,19 @@ namespace Elbevo.Game
         /// Moves a predicted object to its confirmed id. Throws if the prediction id is unknown or
         /// the id is already in use.
         /// </summary>
-        public void ConfirmPredictedObject(State tryObj)
+        public void ConfirmPredictedObject(State state)
         {
-            var objectToConfirm = _predictedObjects[tryObj._predictionId];
-            _predictedObjects.Remove(tryObj._predictionId);
-            _entityObjects.Add(tryObj._id, objectToConfirm);
+            var objectToConfirm = _predictedObjects[state._predictionId];
+            _predictedObjects.Remove(state._predictionId);
+            _entityObjects.Add(state._id, objectToConfirm);
         }
         /// <summary>
         /// For use when the server entity may not have come from a local prediction.
         /// </summary>
-        public void TryConfirmPredictedObject(State tryObj)
+        public void TryConfirmPredictedObject(State state)
         {
-            if (!_predictedObjects.ContainsKey(tryObj._predictionId)) return;
-            ConfirmPredictedObject(tryObj);
+            if (!_predictedObjects.ContainsKey(state._predictionId)) return;
+            ConfirmPredictedObject(state);
         }
         public T GetById(byte id)
         {

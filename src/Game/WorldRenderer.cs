@@ -134,9 +134,9 @@ namespace Elbevo.Game
                 }
             });
             
-            idsToDisable.ForEach(__ =>
+            idsToDisable.ForEach(n =>
             {
-                EnsureDeleted(__, op);
+                EnsureDeleted(n, op);
             });
             
             // Predicted objects are matched by prediction id, so they stay distinct from server
@@ -164,9 +164,9 @@ namespace Elbevo.Game
                 }
             });
             
-            idsToDisableLocal.ForEach(__ =>
+            idsToDisableLocal.ForEach(n =>
             {
-                EnsureLocalDeleted(__, op);
+                EnsureLocalDeleted(n, op);
             });
         }
 

@@ -86,16 +86,16 @@ namespace Elbevo.Game.Utils
 
             // If the buddy has no pooled object yet, the current target is kept and the state is
             // not updated, so the next call tries again.
-            if (!ObjectPool.Instance.BuddyPool.TryGetById(id.Value, out var temp))
+            if (!ObjectPool.Instance.BuddyPool.TryGetById(id.Value, out var buddy))
                 return;
             
             farCam.Target = new CameraTarget()
             {
-                TrackingTarget = temp.VisualObject.transform
+                TrackingTarget = buddy.VisualObject.transform
             };
             nearCam.Target = new CameraTarget()
             {
-                TrackingTarget = temp.VisualObject.transform
+                TrackingTarget = buddy.VisualObject.transform
             };
             
             // Exactly one camera is enabled, chosen by isClose.
