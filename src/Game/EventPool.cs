@@ -42,7 +42,7 @@ namespace Elbevo.Game
 
         public void Release(T obj)
         {
-            ((IEventObject<State>)obj).Reset();
+            obj.Reset();
             obj.gameObject.SetActive(false);
             _freeObjects.Enqueue(obj);
             _eventObjects.Remove(obj);

@@ -69,7 +69,7 @@ namespace Elbevo.Game.Gameplay
 
         public void Init(RendererShootEvent evt)
         {
-            transform.rotation = Quaternion.LookRotation((evt._direction).FromVec3());
+            transform.rotation = Quaternion.LookRotation(evt._direction.FromVec3());
             transform.position = evt._origin.FromVec3();
             _maxLength = evt._length;
             // Travelled distance is measured from here. Movement follows transform.forward, which

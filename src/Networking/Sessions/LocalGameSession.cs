@@ -46,7 +46,7 @@ namespace Elbevo.Networking.Sessions
                     IsReady = true
                 }
             };
-            var world = WorldFactory.Build("DebugMap", Elbevo.Game.MatchData.Instance.PlayerData.Count, 2);
+            var world = WorldFactory.Build("DebugMap", MatchData.Instance.PlayerData.Count, 2);
 
             IdProvider = new LocalIdProvider();
             _simulation = new Simulation(Debug.Log);

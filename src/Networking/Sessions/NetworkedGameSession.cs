@@ -249,11 +249,11 @@ namespace Elbevo.Networking.Sessions
             // snapshot, which gives the server's view of that tick.
             var serverWorldClone = _stateData[(serverTick + 1023)%1024].Clone(serverTick);
             serverWorldClone.ApplyDeltaSnapshot(gameState);
-            var (world, current) = (_stateData[(serverTick) % 1024], serverWorldClone);
-            world.ConfirmPredictedSpawns(current);
+            var world = _stateData[serverTick % 1024];
+            world.ConfirmPredictedSpawns(serverWorldClone);
 
-            _worldRenderer.ConfirmPredictions(current, LocalPlayerId);
-            _worldRenderer.ExecuteOtherEvents(current, LocalPlayerId);
+            _worldRenderer.ConfirmPredictions(serverWorldClone, LocalPlayerId);
+            _worldRenderer.ExecuteOtherEvents(serverWorldClone, LocalPlayerId);
             // Unpredicted data for other players is written into every stored tick from the server
             // tick up to the client tick. This happens even when no resimulation follows.
             for (int t = serverTick; t < clientTick; t++)
@@ -264,10 +264,10 @@ namespace Elbevo.Networking.Sessions
             // When the prediction differs, the server state replaces that slot and each later tick
             // up to clientTick - 1 is simulated again in order. Each step reads the slot the step
             // before it has just written.
-            if (IsDifferent(world, current))
+            if (IsDifferent(world, serverWorldClone))
             { 
                 Debug.Log("Resimming");
-               _stateData[serverTick % 1024] = current;
+               _stateData[serverTick % 1024] = serverWorldClone;
                for (int j = serverTick + 1; j < clientTick; j++)
                {
                    Resim(j);

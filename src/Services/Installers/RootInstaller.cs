@@ -37,9 +37,7 @@ namespace Elbevo.Services.Installers
             builder.RegisterFactory(c =>
             {
                 var platformService = c.Resolve<IPlatformApiClient>();
-                var baseUrl = servicesAddress;
-
-                return new ApiClient(baseUrl, platformService) as IApiClient;
+                return new ApiClient(servicesAddress, platformService) as IApiClient;
             }, Lifetime.Singleton, Resolution.Eager);
         }
     }

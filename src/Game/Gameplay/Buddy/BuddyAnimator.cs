@@ -36,8 +36,7 @@ namespace Elbevo.Game.Gameplay.Buddy
         {
             if(!rootObject || !rootObject.transform.parent)
             {
-                var visualContainerTransform = transform;
-                var currentPosition = visualContainerTransform.position;
+                var currentPosition = transform.position;
                 var distance = Vector3.Distance(_lastPosition, currentPosition);
                 // Moving 0.1 units in a 1/60 s frame with animationSpeed 1.5 gives 0.01 * 1.5 * 60
                 // = 0.9.
